@@ -1,0 +1,276 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Autodesk.DesignScript.Runtime;
+using Dynamo.Graph.Nodes;
+using Orchid.Notifications;
+using Revit.Elements;
+using Sigma;
+
+namespace Orchid
+{
+    public class Sigma
+    {
+        internal static ISigmaProject project;
+
+        internal static ISigmaItem root;
+
+        private Sigma()
+        {
+        }
+
+        internal static ISigmaItem FindItem(ISigmaItem item, string number, string text)
+        {
+            number = (string.IsNullOrEmpty(number) ? null : number);
+            Queue<ISigmaItem> sigmaItems = new Queue<ISigmaItem>();
+            sigmaItems.Enqueue(item);
+            while (sigmaItems.Count > 0)
+            {
+                ISigmaItem sigmaItem = sigmaItems.Dequeue();
+                string value = (string)sigmaItem.get_Value("Number");
+                string str = (string)sigmaItem.get_Value("Text");
+                if (number == value && text == str)
+                {
+                    return sigmaItem;
+                }
+                foreach (ISigmaItem sigmaItem2 in sigmaItem.Items)
+                {
+                    sigmaItems.Enqueue(sigmaItem2);
+                }
+            }
+            return null;
+        }
+
+        internal static void ComponentClearing(ISigmaItem root)
+        {
+            int num = root.Items.Count;
+            for (int i = 0; i < num; i++)
+            {
+                root.Items.Delete(0);
+            }
+        }
+
+        internal static void ComponentItem(ArrayList items, ISigmaItem tree)
+        {
+            string id = null;
+            ISigmaItem item = null;
+            foreach (ArrayList item2 in items)
+            {
+                if (item2[4] is int || item2[4] is long)
+                {
+                    id = Convert.ToString(item2[4]);
+                }
+                else
+                {
+                    ArrayList values = item2[4] as ArrayList;
+                    id = string.Join(", ", values.ToArray());
+                }
+                item = project.FindItemByCustomValue("DynamoRevitId", id);
+                if (item == null || item.Parent != tree.Parent)
+                {
+                    item = tree.Items.Add();
+                    item.set_Value("Number", item2[0]);
+                    item.set_Value("Text", "to be updated via library");
+                    item.CustomValues.get_Values("DynamoRevitId").Value = id;
+                }
+                item.set_Value("Unit", item2[1]);
+                item.set_Value("Quantity", item2[2]);
+                item.set_Value("Regulation", item2[3]);
+            }
+        }
+
+        internal static ISigmaItem ComponentTree(ArrayList items, int num, ISigmaItem tree)
+        {
+            ISigmaItem sigmaItem = null;
+            if (num == 0)
+            {
+                return tree;
+            }
+            ArrayList arrayLists = items[0] as ArrayList;
+            string str = arrayLists[0].ToString();
+            sigmaItem = project.FindItemByValue("Number", str);
+            if (sigmaItem == null || sigmaItem.Parent != tree)
+            {
+                sigmaItem = tree.Items.Add();
+                sigmaItem.set_Value("Number", arrayLists[0]);
+                sigmaItem.set_Value("Text", arrayLists[1]);
+            }
+            tree = sigmaItem;
+            items.RemoveAt(0);
+            return Sigma.ComponentTree(items, num - 1, tree);
+        }
+
+        [NodeCategory("Actions")]
+        public static object Document([DefaultArgument("null")] string file)
+        {
+            ISigmaApplication sigmaApplicationClass = new SigmaApplicationClass();
+            if (!string.IsNullOrEmpty(file))
+            {
+                if (Path.GetExtension(file) != ".sit")
+                {
+                    project = sigmaApplicationClass.Projects.AddFromFile(file, false);
+                }
+                else
+                {
+                    project = sigmaApplicationClass.Projects.AddFromFile(file, true);
+                }
+            }
+            else
+            {
+                project = sigmaApplicationClass.Projects.Add();
+            }
+            return project;
+        }
+
+        [NodeCategory("Actions")]
+        public static string SetData([DefaultArgument("null")] object document, [DefaultArgument("null")] IList branchRoot, [DefaultArgument("false")] bool clearing, IList component)
+        {
+            string str;
+            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            if (project == null)
+            {
+                throw new Exception(SigmaNotif.NoSigmaProject);
+            }
+            project.CustomFields.AddOrUpdate("DynamoRevitId", "DynamoRevitId", "RevitId passed from dynamo");
+            root = project.RootItem;
+            if (branchRoot != null)
+            {
+                str = (string)branchRoot[0];
+                string str1 = (string)branchRoot[1];
+                if (string.IsNullOrEmpty(str1))
+                {
+                    root = Sigma.FindItem(root, str, str1);
+                    if (root == null || root.get_Value("text") == null)
+                    {
+                        root = project.RootItem.Items.Add();
+                        root.set_Value("Text", str1);
+                        root.set_Value("Number", str);
+                    }
+                }
+            }
+            if (clearing)
+            {
+                Sigma.ComponentClearing(root);
+            }
+            int num = 0;
+            ArrayList arrayLists = new ArrayList(component);
+            foreach (ArrayList arrayLists1 in arrayLists)
+            {
+                ArrayList item = arrayLists1[0] as ArrayList;
+                ArrayList arrayLists2 = arrayLists1[1] as ArrayList;
+                num += arrayLists2.Count;
+                Sigma.ComponentItem(arrayLists2, Sigma.ComponentTree(item, item.Count, root));
+            }
+            str = (num > 1 ? string.Format("{0} Components transferred", num) : "1 Component transferred");
+            return str;
+        }
+
+        [NodeCategory("Actions")]
+        public static string Clearing([DefaultArgument("null")] object document, IList branch)
+        {
+            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            if (project == null)
+            {
+                throw new Exception(SigmaNotif.NoSigmaProject);
+            }
+            root = project.RootItem;
+            string str = (string)branch[0];
+            string str1 = (string)branch[1];
+            root = Sigma.FindItem(root, str, str1);
+            if (root == null)
+            {
+                throw new Exception(SigmaNotif.NoSigmaBranch);
+            }
+            Sigma.ComponentClearing(root);
+            return "Sub Component(s) cleaned";
+        }
+
+        [NodeCategory("Actions")]
+        public static string Delete([DefaultArgument("null")] object document, IList branch)
+        {
+            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            if (project == null)
+            {
+                throw new Exception(SigmaNotif.NoSigmaProject);
+            }
+            root = project.RootItem;
+            string str = (string)branch[0];
+            string str1 = (string)branch[1];
+            root = Sigma.FindItem(root, str, str1);
+            if (root == null)
+            {
+                throw new Exception(SigmaNotif.NoSigmaBranch);
+            }
+            ISigmaItem parent = root.Parent;
+            parent.Items.Remove(root);
+            return "Branch deleted";
+        }
+
+        [NodeCategory("Create")]
+        public static IList Component(IList componentTree, List<Element> element, string code, List<double> quantity, string sigmaUnit = "m2", double sigmaRegulation = 1, bool instance = false)
+        {
+            IList objs = new List<object>();
+            IList objs1 = new List<object>();
+            double num = 0;
+            if (element.Count != 1)
+            {
+                if (!instance)
+                {
+                    List<int> ints = new List<int>();
+                    int num1 = 0;
+                    foreach (Element element1 in element)
+                    {
+                        num += quantity[num1];
+                        ints.Add(element1.Id);
+                        num1++;
+                    }
+                    objs.Add(new List<object>()
+                    {
+                        code,
+                        sigmaUnit,
+                        num,
+                        sigmaRegulation,
+                        ints
+                    });
+                }
+                else
+                {
+                    int num2 = 0;
+                    foreach (Element element2 in element)
+                    {
+                        num = quantity[num2];
+                        objs.Add(new List<object>()
+                        {
+                            code,
+                            sigmaUnit,
+                            num,
+                            sigmaRegulation,
+                            element2.Id
+                        });
+                        num2++;
+                    }
+                }
+            }
+            else
+            {
+                Element item = element[0];
+                num = quantity[0];
+                objs.Add(new List<object>()
+                {
+                    code,
+                    sigmaUnit,
+                    num,
+                    sigmaRegulation,
+                    item.Id
+                });
+            }
+            objs1.Add(new List<object>()
+            {
+                componentTree,
+                objs
+            });
+            return objs1;
+        }
+    }
+}
