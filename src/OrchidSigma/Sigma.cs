@@ -67,7 +67,7 @@ namespace Orchid
                     id = string.Join(", ", values.ToArray());
                 }
                 item = project.FindItemByCustomValue("DynamoRevitId", id);
-                if (item == null || item.Parent != tree.Parent)
+                if (item == null || item.Parent != tree)
                 {
                     item = tree.Items.Add();
                     item.set_Value("Number", item2[0]);
@@ -138,7 +138,7 @@ namespace Orchid
             {
                 str = (string)branchRoot[0];
                 string str1 = (string)branchRoot[1];
-                if (string.IsNullOrEmpty(str1))
+                if (!string.IsNullOrEmpty(str1))
                 {
                     root = Sigma.FindItem(root, str, str1);
                     if (root == null || root.get_Value("text") == null)
