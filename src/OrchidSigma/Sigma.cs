@@ -23,20 +23,20 @@ namespace Orchid
         internal static ISigmaItem FindItem(ISigmaItem item, string number, string text)
         {
             number = (string.IsNullOrEmpty(number) ? null : number);
-            Queue<ISigmaItem> sigmaItems = new Queue<ISigmaItem>();
-            sigmaItems.Enqueue(item);
-            while (sigmaItems.Count > 0)
+            Queue<ISigmaItem> queue = new Queue<ISigmaItem>();
+            queue.Enqueue(item);
+            while (queue.Count > 0)
             {
-                ISigmaItem sigmaItem = sigmaItems.Dequeue();
-                string value = (string)sigmaItem.get_Value("Number");
-                string str = (string)sigmaItem.get_Value("Text");
-                if (number == value && text == str)
+                ISigmaItem current = queue.Dequeue();
+                string itemNumber = (string)current.get_Value("Number");
+                string itemText = (string)current.get_Value("Text");
+                if (number == itemNumber && text == itemText)
                 {
-                    return sigmaItem;
+                    return current;
                 }
-                foreach (ISigmaItem sigmaItem2 in sigmaItem.Items)
+                foreach (ISigmaItem child in current.Items)
                 {
-                    sigmaItems.Enqueue(sigmaItem2);
+                    queue.Enqueue(child);
                 }
             }
             return null;
@@ -44,61 +44,59 @@ namespace Orchid
 
         internal static void ComponentClearing(ISigmaItem root)
         {
-            int num = root.Items.Count;
-            for (int i = 0; i < num; i++)
+            int count = root.Items.Count;
+            for (int i = 0; i < count; i++)
             {
                 root.Items.Delete(0);
             }
         }
 
-        internal static void ComponentItem(ArrayList items, ISigmaItem tree)
+        internal static void ComponentItem(ArrayList entries, ISigmaItem tree)
         {
             string id = null;
             ISigmaItem item = null;
-            foreach (ArrayList item2 in items)
+            foreach (ArrayList entry in entries)
             {
-                if (item2[4] is int || item2[4] is long)
+                if (entry[4] is int || entry[4] is long)
                 {
-                    id = Convert.ToString(item2[4]);
+                    id = Convert.ToString(entry[4]);
                 }
                 else
                 {
-                    ArrayList values = item2[4] as ArrayList;
-                    id = string.Join(", ", values.ToArray());
+                    ArrayList ids = entry[4] as ArrayList;
+                    id = string.Join(", ", ids.ToArray());
                 }
                 item = project.FindItemByCustomValue("DynamoRevitId", id);
                 if (item == null || item.Parent != tree)
                 {
                     item = tree.Items.Add();
-                    item.set_Value("Number", item2[0]);
+                    item.set_Value("Number", entry[0]);
                     item.set_Value("Text", "to be updated via library");
                     item.CustomValues.get_Values("DynamoRevitId").Value = id;
                 }
-                item.set_Value("Unit", item2[1]);
-                item.set_Value("Quantity", item2[2]);
-                item.set_Value("Regulation", item2[3]);
+                item.set_Value("Unit", entry[1]);
+                item.set_Value("Quantity", entry[2]);
+                item.set_Value("Regulation", entry[3]);
             }
         }
 
-        internal static ISigmaItem ComponentTree(ArrayList items, int num, ISigmaItem tree)
+        internal static ISigmaItem ComponentTree(ArrayList levels, int count, ISigmaItem tree)
         {
-            ISigmaItem sigmaItem = null;
-            if (num == 0)
+            if (count == 0)
             {
                 return tree;
             }
-            ArrayList arrayLists = items[0] as ArrayList;
-            string str = arrayLists[0].ToString();
-            sigmaItem = project.FindItemByValue("Number", str);
-            if (sigmaItem == null || sigmaItem.Parent != tree)
+            ArrayList level = levels[0] as ArrayList;
+            string number = level[0].ToString();
+            ISigmaItem branch = project.FindItemByValue("Number", number);
+            if (branch == null || branch.Parent != tree)
             {
-                sigmaItem = tree.Items.Add();
-                sigmaItem.set_Value("Number", arrayLists[0]);
-                sigmaItem.set_Value("Text", arrayLists[1]);
+                branch = tree.Items.Add();
+                branch.set_Value("Number", level[0]);
+                branch.set_Value("Text", level[1]);
             }
-            tree = sigmaItem;
-            items.RemoveAt(0);
-            return Sigma.ComponentTree(items, num - 1, tree);
+            levels.RemoveAt(0);
+            return Sigma.ComponentTree(levels, count - 1, branch);
         }
 
         [NodeCategory("Actions")]
