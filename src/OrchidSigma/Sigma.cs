@@ -102,21 +102,21 @@ namespace Orchid
         [NodeCategory("Actions")]
         public static object Document([DefaultArgument("null")] string file)
         {
-            ISigmaApplication sigmaApplicationClass = new SigmaApplicationClass();
+            ISigmaApplication application = new SigmaApplicationClass();
             if (!string.IsNullOrEmpty(file))
             {
                 if (Path.GetExtension(file) != ".sit")
                 {
-                    project = sigmaApplicationClass.Projects.AddFromFile(file, false);
+                    project = application.Projects.AddFromFile(file, false);
                 }
                 else
                 {
-                    project = sigmaApplicationClass.Projects.AddFromFile(file, true);
+                    project = application.Projects.AddFromFile(file, true);
                 }
             }
             else
             {
-                project = sigmaApplicationClass.Projects.Add();
+                project = application.Projects.Add();
             }
             return project;
         }
@@ -124,8 +124,7 @@ namespace Orchid
         [NodeCategory("Actions")]
         public static string SetData([DefaultArgument("null")] object document, [DefaultArgument("null")] IList branchRoot, [DefaultArgument("false")] bool clearing, IList component)
         {
-            string str;
-            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            project = document as ISigmaProject ?? new SigmaApplicationClass().ActiveProject;
             if (project == null)
             {
                 throw new Exception(SigmaNotif.NoSigmaProject);
@@ -134,16 +133,16 @@ namespace Orchid
             root = project.RootItem;
             if (branchRoot != null)
             {
-                str = (string)branchRoot[0];
-                string str1 = (string)branchRoot[1];
-                if (!string.IsNullOrEmpty(str1))
+                string number = (string)branchRoot[0];
+                string text = (string)branchRoot[1];
+                if (!string.IsNullOrEmpty(text))
                 {
-                    root = Sigma.FindItem(root, str, str1);
+                    root = Sigma.FindItem(root, number, text);
                     if (root == null || root.get_Value("text") == null)
                     {
                         root = project.RootItem.Items.Add();
-                        root.set_Value("Text", str1);
-                        root.set_Value("Number", str);
+                        root.set_Value("Text", text);
+                        root.set_Value("Number", number);
                     }
                 }
             }
@@ -151,31 +150,29 @@ namespace Orchid
             {
                 Sigma.ComponentClearing(root);
             }
-            int num = 0;
-            ArrayList arrayLists = new ArrayList(component);
-            foreach (ArrayList arrayLists1 in arrayLists)
+            int count = 0;
+            foreach (ArrayList bundle in component)
             {
-                ArrayList item = arrayLists1[0] as ArrayList;
-                ArrayList arrayLists2 = arrayLists1[1] as ArrayList;
-                num += arrayLists2.Count;
-                Sigma.ComponentItem(arrayLists2, Sigma.ComponentTree(item, item.Count, root));
+                ArrayList levels = bundle[0] as ArrayList;
+                ArrayList entries = bundle[1] as ArrayList;
+                count += entries.Count;
+                Sigma.ComponentItem(entries, Sigma.ComponentTree(levels, levels.Count, root));
             }
-            str = (num > 1 ? string.Format("{0} Components transferred", num) : "1 Component transferred");
-            return str;
+            return count > 1 ? string.Format("{0} Components transferred", count) : "1 Component transferred";
         }
 
         [NodeCategory("Actions")]
         public static string Clearing([DefaultArgument("null")] object document, IList branch)
         {
-            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            project = document as ISigmaProject ?? new SigmaApplicationClass().ActiveProject;
             if (project == null)
             {
                 throw new Exception(SigmaNotif.NoSigmaProject);
             }
             root = project.RootItem;
-            string str = (string)branch[0];
-            string str1 = (string)branch[1];
-            root = Sigma.FindItem(root, str, str1);
+            string number = (string)branch[0];
+            string text = (string)branch[1];
+            root = Sigma.FindItem(root, number, text);
             if (root == null)
             {
                 throw new Exception(SigmaNotif.NoSigmaBranch);
@@ -187,21 +184,20 @@ namespace Orchid
         [NodeCategory("Actions")]
         public static string Delete([DefaultArgument("null")] object document, IList branch)
         {
-            project = document as ISigmaProject ?? ((ISigmaApplication)new SigmaApplicationClass()).ActiveProject;
+            project = document as ISigmaProject ?? new SigmaApplicationClass().ActiveProject;
             if (project == null)
             {
                 throw new Exception(SigmaNotif.NoSigmaProject);
             }
             root = project.RootItem;
-            string str = (string)branch[0];
-            string str1 = (string)branch[1];
-            root = Sigma.FindItem(root, str, str1);
+            string number = (string)branch[0];
+            string text = (string)branch[1];
+            root = Sigma.FindItem(root, number, text);
             if (root == null)
             {
                 throw new Exception(SigmaNotif.NoSigmaBranch);
             }
-            ISigmaItem parent = root.Parent;
-            parent.Items.Remove(root);
+            root.Parent.Items.Remove(root);
             return "Branch deleted";
         }
 
