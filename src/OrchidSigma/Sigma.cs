@@ -204,67 +204,66 @@ namespace Orchid
         [NodeCategory("Create")]
         public static IList Component(IList componentTree, List<Element> element, string code, List<double> quantity, string sigmaUnit = "m2", double sigmaRegulation = 1, bool instance = false)
         {
-            IList objs = new List<object>();
-            IList objs1 = new List<object>();
-            double num = 0;
+            IList entries = new List<object>();
+            IList component = new List<object>();
+            double amount = 0;
             if (element.Count != 1)
             {
                 if (!instance)
                 {
-                    List<int> ints = new List<int>();
-                    int num1 = 0;
-                    foreach (Element element1 in element)
+                    List<int> ids = new List<int>();
+                    int index = 0;
+                    foreach (Element item in element)
                     {
-                        num += quantity[num1];
-                        ints.Add(element1.Id);
-                        num1++;
+                        amount += quantity[index];
+                        ids.Add(item.Id);
+                        index++;
                     }
-                    objs.Add(new List<object>()
+                    entries.Add(new List<object>()
                     {
                         code,
                         sigmaUnit,
-                        num,
+                        amount,
                         sigmaRegulation,
-                        ints
+                        ids
                     });
                 }
                 else
                 {
-                    int num2 = 0;
-                    foreach (Element element2 in element)
+                    int index = 0;
+                    foreach (Element item in element)
                     {
-                        num = quantity[num2];
-                        objs.Add(new List<object>()
+                        amount = quantity[index];
+                        entries.Add(new List<object>()
                         {
                             code,
                             sigmaUnit,
-                            num,
+                            amount,
                             sigmaRegulation,
-                            element2.Id
+                            item.Id
                         });
-                        num2++;
+                        index++;
                     }
                 }
             }
             else
             {
-                Element item = element[0];
-                num = quantity[0];
-                objs.Add(new List<object>()
+                amount = quantity[0];
+                entries.Add(new List<object>()
                 {
                     code,
                     sigmaUnit,
-                    num,
+                    amount,
                     sigmaRegulation,
-                    item.Id
+                    element[0].Id
                 });
             }
-            objs1.Add(new List<object>()
+            component.Add(new List<object>()
             {
                 componentTree,
-                objs
+                entries
             });
-            return objs1;
+            return component;
         }
     }
 }
